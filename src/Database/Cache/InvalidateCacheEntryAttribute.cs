@@ -1,0 +1,17 @@
+using System;
+
+namespace Infrastructure.Core.Database.Cache
+{
+  /// <summary>
+  /// Marks a method whose call first clears the cached entries for the given type.
+  /// </summary>
+  public class InvalidateCacheEntryAttribute : Attribute
+  {
+    public Type TypeToInvalidateToInvalidate { get; private set; }
+
+    public InvalidateCacheEntryAttribute(Type typeToInvalidate)
+    {
+      TypeToInvalidateToInvalidate = typeToInvalidate;
+    }
+  }
+}

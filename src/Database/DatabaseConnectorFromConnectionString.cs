@@ -1,0 +1,23 @@
+namespace Infrastructure.Core.Database
+{
+    /// <summary>
+    /// Performs no lookup and no caching; the given string is used as is.
+    /// </summary>
+    public class DatabaseConnectorFromConnectionString : DatabaseConnector
+    {
+        private readonly string connectionString;
+
+        public DatabaseConnectorFromConnectionString(string connectionString)
+        {
+            this.connectionString = connectionString;
+        }
+
+        public System.Data.SqlClient.SqlConnection EstablishConnection()
+        {
+            // Returns an open connection that the caller must dispose.
+            System.Data.SqlClient.SqlConnection connection = new System.Data.SqlClient.SqlConnection(connectionString);
+            connection.Open();
+            return connection;
+        }
+    }
+}

@@ -1,0 +1,52 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Serialization;
+
+namespace Infrastructure.Core.Database.SalesNetwork
+{
+    public class SalesNetworkRepositoryXml : SalesNetworkRepository
+    {
+        private readonly System.IO.TextReader streamReader;
+
+        public SalesNetworkRepositoryXml(System.IO.TextReader textReader)
+        {
+            streamReader = textReader;
+        }
+
+        /// <summary>
+        /// A new serializer is created on every call; the root type is SalesNetworks, a list
+        /// subclass.
+        /// </summary>
+        private static XmlSerializer Serializer()
+        {
+            return new XmlSerializer(typeof(SalesNetworks));
+        }
+
+        /// <summary>
+        /// Deserializes from the reader given at construction. A TextReader is consumed once read,
+        /// so a second call on the same instance reads from its current position, not from the
+        /// start.
+        /// </summary>
+        public virtual List<SalesNetworkCompaniesDto> FindAll()
+        {
+            return (List<SalesNetworkCompaniesDto>)Serializer().Deserialize(streamReader);
+        }
+
+        public SalesNetworkCompaniesDto Find(string id)
+        {
+            var list = FindAll();
+            return list.FirstOrDefault(x => x.Code == id);
+        }
+
+        /// <summary>
+        /// Uses the first network listing the brand and throws if none does. companyId must parse
+        /// as a short; no match returns null.
+        /// </summary>
+        public virtual CompanyDto FindCompany(string companyId, string brand)
+        {
+            var list = FindAll();
+            var sales = list.First(x => x.Brands.Contains(brand)).Sales;
+            return sales.FirstOrDefault(x => x.VelvotraId == System.Convert.ToInt16(companyId));
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Infrastructure.Core.Database
+{
+    /// <summary>
+    /// Outcome kinds for a database call result.
+    /// </summary>
+    public enum eDatabaseResultType
+    {
+        Ok,
+        HandledError,
+        Exception,
+    }
+}

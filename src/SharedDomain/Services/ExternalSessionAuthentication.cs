@@ -1,0 +1,30 @@
+using System;
+using Infrastructure.Core.Database;
+
+namespace Infrastructure.Core.SharedDomain.Services
+{
+    public class ExternalSessionAuthentication
+    {
+        private readonly ExternalWebTokensRepository repositoryCentralSql;
+
+        public ExternalSessionAuthentication(ExternalWebTokensRepository repositoryCentralSql)
+        {
+            this.repositoryCentralSql = repositoryCentralSql;
+        }
+
+        /// <summary>
+        /// Looks up an external session token by id. An unknown id throws InvalidTokenException and
+        /// never returns null.
+        /// </summary>
+        public SessionTokenDto Execute(long tokenId)
+        {
+            var externalSessionTokenDto = repositoryCentralSql.GetTokenById(tokenId);
+            if (externalSessionTokenDto == null) throw new InvalidTokenException();
+            return externalSessionTokenDto;
+        }
+    }
+
+    public class InvalidTokenException : Exception
+    {
+    }
+}
