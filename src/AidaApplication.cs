@@ -1,5 +1,3 @@
-using Infrastructure.Core.PCL;
-
 namespace Infrastructure.Core
 {
     /// <summary>

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Dapper;
-using Repository;
 
 namespace Infrastructure.Core.Database
 {

@@ -1,7 +1,6 @@
 using System.Data;
 using System.Linq;
 using Dapper;
-using Repository;
 
 namespace Infrastructure.Core.Database
 {

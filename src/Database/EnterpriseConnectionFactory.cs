@@ -60,10 +60,10 @@ namespace Infrastructure.Core.Database
             {
                 // A null license id is passed so the procedure returns rows for all enterprises.
                 querycommand.Add(new IntParameter("@LicenseId", null, isNullable: true));
-                using (DatabaseResult dbResult = querycommand.Execute(globalConnection))
+                using (DatabaseResult dbResult = querycommand.Execute(globalConnection, 0))
                 {
-                    if (dbResult.DatabaseResultType == DatabaseResultType.Success)
-                        if (dbResult.HasRows())
+                    if (dbResult.DatabaseResultType == eDatabaseResultType.Ok)
+                        if (dbResult.HasRows(0))
                             FillCache(result, dbResult.ResultSet);
                 }
             }

@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using Infrastructure.Core.Logging;
+using Insights = Infrastructure.Core.Logging.Insights;
 using Newtonsoft.Json;
 
 namespace Infrastructure.Core.Multilanguage

@@ -3,6 +3,7 @@ namespace Infrastructure.Core.SharedDomain.AccessControl.Repositories
     using System.Collections.Generic;
     using System.Linq;
 
+    using Dapper;
     using Infrastructure.Core.Database;
 
     public class AuthenticatorRepositorySql : Authenticator

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 
 namespace Infrastructure.Core.SharedDomain.Voice.SpeechApi
 {
@@ -8,7 +9,7 @@ namespace Infrastructure.Core.SharedDomain.Voice.SpeechApi
     /// </summary>
     public class SynthesizeBuilder
     {
-        private const string RequestUri = "https://speech.platform.bing.com/synthesize";
+        private static readonly string RequestUri = ConfigurationManager.AppSettings["SpeechApi:SynthesizeUri"] ?? "https://speech.platform.bing.com/synthesize";
 
         private readonly string authKey;
 

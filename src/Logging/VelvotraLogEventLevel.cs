@@ -1,0 +1,9 @@
+namespace Infrastructure.Core.Logging
+{
+    public enum VelvotraLogEventLevel
+    {
+        Info,
+        Error,
+        Exception
+    }
+}
