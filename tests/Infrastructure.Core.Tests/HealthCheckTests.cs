@@ -85,25 +85,43 @@ namespace Infrastructure.Core.Tests
         {
             var site = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
             File.WriteAllText(Path.Combine(site, "web.config"), "<configuration />");
-            AppDomain.CurrentDomain.SetData(".appPath", site);
-            AppDomain.CurrentDomain.SetData(".appVPath", "/");
-            HttpContext.Current = new HttpContext(new SiteRequest(site));
+            // A site is set up once for a whole application domain, so it gets a domain of its own.
+            var domain = AppDomain.CreateDomain("site", null, new AppDomainSetup
+            {
+                ApplicationBase = Path.GetDirectoryName(new Uri(typeof(Site).Assembly.CodeBase).LocalPath)
+            });
             try
             {
-                Assert.Equal(HealthStatus.Ok, new FileAccessForSiteHealthCheck("~/web.config").Diagnose().Status);
-                Assert.Equal(HealthStatus.FileUnreachable, new FileAccessForSiteHealthCheck("~/missing.config").Diagnose().Status);
+                var checks = (Site)domain.CreateInstanceAndUnwrap(typeof(Site).Assembly.FullName, typeof(Site).FullName, false, 0, null, new object[] { site }, null, null);
+
+                Assert.Equal(HealthStatus.Ok, checks.Diagnose("~/web.config"));
+                Assert.Equal(HealthStatus.FileUnreachable, checks.Diagnose("~/missing.config"));
             }
             finally
             {
-                HttpContext.Current = null;
-                AppDomain.CurrentDomain.SetData(".appPath", null);
-                AppDomain.CurrentDomain.SetData(".appVPath", null);
+                AppDomain.Unload(domain);
             }
         }
 
         /// <summary>
-        /// A request of a site whose virtual root is the given folder, as the ASP.NET host maps it.
+        /// Runs site-file checks inside a request of a site whose root is the given folder, as the
+        /// ASP.NET host sets it up.
         /// </summary>
+        public class Site : MarshalByRefObject
+        {
+            public Site(string folder)
+            {
+                AppDomain.CurrentDomain.SetData(".appPath", folder);
+                AppDomain.CurrentDomain.SetData(".appVPath", "/");
+                HttpContext.Current = new HttpContext(new SiteRequest(folder));
+            }
+
+            public HealthStatus Diagnose(string filePath)
+            {
+                return new FileAccessForSiteHealthCheck(filePath).Diagnose().Status;
+            }
+        }
+
         private class SiteRequest : SimpleWorkerRequest
         {
             private readonly string site;
