@@ -19,6 +19,7 @@ config=tests/Infrastructure.Core.Tests/bin/Debug/net48/Infrastructure.Core.Tests
 # The build copies the config anew, with the ports still in braces.
 rm -f "$config"
 dotnet build tests/Infrastructure.Core.Tests -nologo -v q
+dotnet build stubs/SqlServer -nologo -v q
 
 run=$(mktemp -d)
 pids=()
@@ -44,12 +45,17 @@ rabbit_env=(HOME="$run/rabbit" RABBITMQ_NODENAME="infra$rabbit_port@localhost" R
 env "${rabbit_env[@]}" /usr/lib/rabbitmq/bin/rabbitmq-server > "$run/rabbit/out.log" 2>&1 &
 pids+=($!)
 
+sql_port=$(free_port)
+dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll "$sql_port" "$run/sql" > "$run/sql.log" 2>&1 &
+pids+=($!)
+
 speech_port=$(free_port)
 python3 stubs/SpeechApi/speech_api.py "$speech_port" speech-test-key > "$run/speech.log" 2>&1 &
 pids+=($!)
 
+until grep -q listening "$run/sql.log"; do sleep 0.2; done
 env "${rabbit_env[@]}" /usr/lib/rabbitmq/bin/rabbitmqctl -q -n "infra$rabbit_port@localhost" wait "$run/rabbit/pid" --timeout 120 >/dev/null
 
-sed -i "s/{RedisPort}/$redis_port/; s/{RabbitPort}/$rabbit_port/; s/{SpeechPort}/$speech_port/g" "$config"
+sed -i "s/{RedisPort}/$redis_port/; s/{RabbitPort}/$rabbit_port/; s/{SpeechPort}/$speech_port/g; s/{SqlServerPort}/$sql_port/" "$config"
 
 dotnet test tests/Infrastructure.Core.Tests --no-build -nologo

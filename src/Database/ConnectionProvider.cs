@@ -325,9 +325,11 @@ namespace Infrastructure.Core.Database
                     return SqlMapper.QueryMultiple(CurrentConnection, sql, param, GetTransaction());
                 }
 
-                // This branch runs only when CurrentConnection is null, yet passes that null
-                // connection to Dapper.
-                return SqlMapper.QueryMultiple(CurrentConnection, sql, param);
+                // Without an established connection the grid gets a connection of its own, handed
+                // to Dapper closed so that Dapper opens it and closes it when the grid is disposed.
+                var connection = connector.EstablishConnection();
+                connection.Close();
+                return SqlMapper.QueryMultiple(connection, sql, param);
             }
             catch (Exception ex)
             {
