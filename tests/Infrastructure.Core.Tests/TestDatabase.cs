@@ -1,5 +1,7 @@
 using System.Configuration;
 using System.Data.SqlClient;
+using System.Net;
+using System.Net.Sockets;
 using Infrastructure.Core.Database;
 
 namespace Infrastructure.Core.Tests
@@ -32,6 +34,21 @@ namespace Infrastructure.Core.Tests
             return new ConnectionProvider(new DatabaseConnectorFromConnectionString(ConnectionString(catalog)));
         }
 
+        /// <summary>
+        /// A loopback address where no server listens.
+        /// </summary>
+        public static string Unreachable
+        {
+            get
+            {
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                listener.Stop();
+                return "127.0.0.1," + port;
+            }
+        }
+
         public static void Run(string catalog, string sql, object param = null)
         {
             Provider(catalog).Execute(sql, param);
@@ -41,18 +58,18 @@ namespace Infrastructure.Core.Tests
         /// Gives the licence a row in the central GEN_Empresas pointing at the company database,
         /// with its password encoded as the central database stores it.
         /// </summary>
-        public static void AddCompany(short velvotraId, string catalog, string server = null, int? empresaId = null, bool realData = true)
+        public static void AddCompany(short velvotraId, string catalog, string server = null, string publicAddress = null, int? empresaId = null, bool realData = true)
         {
             Run(Central, @"create table if not exists GEN_Empresas (EmpresaId int, VelvotraId smallint, EmpresaDn nvarchar(100),
                 ImgCompany nvarchar(200), DatosReales bit, BD_Servidor nvarchar(100), BD_Nombre nvarchar(100), BD_Usuario nvarchar(50),
                 BD_Passwd nvarchar(100), PublicIPAddress nvarchar(100))");
             Run(Central, "delete from dbo.GEN_Empresas where VelvotraId = @VelvotraId or EmpresaId = @EmpresaId",
                 new { VelvotraId = velvotraId, EmpresaId = empresaId ?? velvotraId });
-            Run(Central, @"insert into dbo.GEN_Empresas values (@EmpresaId, @VelvotraId, @Name, @Logo, @RealData, @Server, @Catalog, 'app', @Password, @Server)",
+            Run(Central, @"insert into dbo.GEN_Empresas values (@EmpresaId, @VelvotraId, @Name, @Logo, @RealData, @Server, @Catalog, 'app', @Password, @PublicAddress)",
                 new
                 {
                     EmpresaId = empresaId ?? velvotraId, VelvotraId = velvotraId, Name = "Company " + velvotraId, Logo = "logo" + velvotraId + ".png",
-                    RealData = realData, Server = server ?? Server, Catalog = catalog, Password = PasswordEncoding.Encode("secret", "app")
+                    RealData = realData, Server = server ?? Server, PublicAddress = publicAddress ?? server ?? Server, Catalog = catalog, Password = PasswordEncoding.Encode("secret", "app")
                 });
         }
     }
