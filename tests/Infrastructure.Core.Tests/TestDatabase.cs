@@ -2,6 +2,7 @@ using System.Configuration;
 using System.Data.SqlClient;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using Infrastructure.Core.Database;
 
 namespace Infrastructure.Core.Tests
@@ -34,19 +35,26 @@ namespace Infrastructure.Core.Tests
             return new ConnectionProvider(new DatabaseConnectorFromConnectionString(ConnectionString(catalog)));
         }
 
+        private static readonly TcpListener Refusing = StartRefusing();
+
         /// <summary>
-        /// A loopback address where no server listens.
+        /// A loopback address whose server closes every connection at once, so connecting to it
+        /// fails quickly.
         /// </summary>
         public static string Unreachable
         {
-            get
+            get { return "127.0.0.1," + ((IPEndPoint)Refusing.LocalEndpoint).Port; }
+        }
+
+        private static TcpListener StartRefusing()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() =>
             {
-                var listener = new TcpListener(IPAddress.Loopback, 0);
-                listener.Start();
-                var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-                listener.Stop();
-                return "127.0.0.1," + port;
-            }
+                while (true) listener.AcceptTcpClient().Close();
+            }) { IsBackground = true }.Start();
+            return listener;
         }
 
         public static void Run(string catalog, string sql, object param = null)
