@@ -92,6 +92,10 @@ public sealed class Engine
                 session.Databases.Procedures(session.Catalog)[create.Procedure.Name.ToLowerInvariant()] = create.Procedure;
                 Done(0, -1);
                 break;
+            case InsertBulk bulk:
+                session.BulkTable = bulk.Table;
+                Done(0, -1);
+                break;
             case DropProcedure drop:
                 session.Databases.Procedures(session.Catalog).TryRemove(drop.Name.ToLowerInvariant(), out _);
                 Done(0, -1);
@@ -200,7 +204,14 @@ public sealed class Engine
             {
                 result.Names.Add(reader.GetName(i));
                 string declared;
-                try { declared = reader.GetDataTypeName(i); } catch (InvalidOperationException) { declared = null; }
+                try { declared = reader.GetDataTypeName(i).Trim(); } catch (InvalidOperationException) { declared = null; }
+                // The reader drops a decimal's precision and scale; the table's column keeps them.
+                if (declared is "decimal" or "numeric")
+                {
+                    var origin = reader.GetSchemaTable().Rows[i];
+                    if (origin["BaseTableName"] is string table && table.Length > 0)
+                        declared = session.DeclaredType(table, (string)origin["BaseColumnName"], origin["BaseCatalogName"] as string) ?? declared;
+                }
                 result.Declared.Add(declared);
             }
             while (reader.Read())
@@ -235,8 +246,9 @@ public sealed class Engine
             var type = declared is "INTEGER" or "REAL" or "TEXT" or "BLOB" or null ? null : SqlType.FromName(declared);
             var values = result.Rows.Select(r => r[i]);
             if (type == null || (type.IsInteger && type.Length == 4 && SqlType.FromValues(values) == SqlType.BigInt)) type = SqlType.FromValues(values);
-            // SQLite reports decimal(10,2) as decimal: the scale is that of the values.
-            if (type.Tds == SqlType.DecimalN) type = SqlType.Of(SqlType.DecimalN, 17, (byte)values.Select(v => ToText(v).Split('.').Skip(1).FirstOrDefault()?.Length ?? 0).DefaultIfEmpty(0).Max());
+            // A decimal without its declared scale takes that of its values.
+            if (type.Tds == SqlType.DecimalN && declared?.Contains(',') != true)
+                type = SqlType.Of(SqlType.DecimalN, 17, (byte)values.Select(v => ToText(v).Split('.').Skip(1).FirstOrDefault()?.Length ?? 0).DefaultIfEmpty(0).Max());
             types.Add(type);
         }
         WriteRows(result.Names, types, result.Rows);

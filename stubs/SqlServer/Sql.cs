@@ -186,6 +186,7 @@ public sealed class Return : Node { public List<Token> Value; }
 public sealed class Exec : Node { public string Result; public string Procedure; public List<(string Name, List<Token> Value, bool Output)> Arguments = new(); }
 public sealed class CreateProcedure : Node { public Procedure Procedure; }
 public sealed class DropProcedure : Node { public string Name; }
+public sealed class InsertBulk : Node { public string Table; }
 
 public sealed class Procedure
 {
@@ -236,6 +237,7 @@ public static class Parser
         }
         if (first.Is("select") && s.Count > 2 && s[1].Kind == TokenKind.Variable && s[2].Is("=")) return ParseSelectAssign(s);
         if (first.Is("exec") || first.Is("execute")) return ParseExec(s);
+        if (first.Is("insert") && s.Count > 2 && s[1].Is("bulk")) return new InsertBulk { Table = LastName(s, 2, out _) };
         if (first.Is("return")) return new Return { Value = s.Skip(1).ToList() };
         if ((first.Is("create") || first.Is("alter")) && s.Count > 1 && (s[1].Is("proc") || s[1].Is("procedure"))) return ParseProcedure(s);
         if (first.Is("drop") && s.Count > 2 && (s[1].Is("proc") || s[1].Is("procedure"))) return new DropProcedure { Name = LastName(s, 2, out _) };
