@@ -100,6 +100,7 @@ namespace Infrastructure.Core.Tests
             finally
             {
                 AppDomain.Unload(domain);
+                Directory.Delete(site, true);
             }
         }
 

@@ -173,6 +173,7 @@ namespace Infrastructure.Core.Tests
             Assert.Equal("B", new JsonFileRepository(file).GetAll<Car>()[1].Plate);
             Assert.Equal("A", (string)new JsonFileRepository(file).Get()[0].Plate);
             Assert.Empty(new JsonFileRepository(file + ".missing").TryGetAll<Car>());
+            File.Delete(file);
         }
 
         [Fact]

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Infrastructure.Core.Tests
 {
-    public class TranslationTests
+    public class TranslationTests : IDisposable
     {
         private readonly string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "texts");
 
@@ -15,6 +15,11 @@ namespace Infrastructure.Core.Tests
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllText(path + "_es.json", @"{ ""Hello"": ""Hola {0}"", ""Orders.Title"": ""Pedidos"", ""SharedDomain.Ok"": ""Vale"" }");
             File.WriteAllText(path + "_en.json", @"{ ""Hello"": ""Hello {0}"", ""Bye"": ""Bye"", ""Orders.Title"": ""Orders"" }");
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(Path.GetDirectoryName(path), true);
         }
 
         [Fact]
