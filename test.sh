@@ -53,7 +53,7 @@ speech_port=$(free_port)
 python3 stubs/SpeechApi/speech_api.py "$speech_port" speech-test-key > "$run/speech.log" 2>&1 &
 pids+=($!)
 
-until grep -q listening "$run/sql.log"; do sleep 0.2; done
+timeout 60 bash -c "until grep -q listening '$run/sql.log'; do sleep 0.2; done"
 env "${rabbit_env[@]}" /usr/lib/rabbitmq/bin/rabbitmqctl -q -n "infra$rabbit_port@localhost" wait "$run/rabbit/pid" --timeout 120 >/dev/null
 
 sed -i "s/{RedisPort}/$redis_port/; s/{RabbitPort}/$rabbit_port/; s/{SpeechPort}/$speech_port/g; s/{SqlServerPort}/$sql_port/" "$config"
