@@ -53,7 +53,7 @@ public sealed class SqlType
     }
 
     /// <summary>
-    /// The type of an expression's values: integers, reals, text or bytes.
+    /// The type of an expression's values as SQLite gives them: integers, reals, text or bytes.
     /// </summary>
     public static SqlType FromValues(IEnumerable<object> values)
     {
@@ -61,9 +61,8 @@ public sealed class SqlType
         if (present.Count == 0) return Int;
         if (present.All(v => v is long || v is int || v is short || v is byte || v is bool))
             return present.All(v => Convert.ToInt64(v) is >= int.MinValue and <= int.MaxValue) ? Int : BigInt;
-        if (present.All(v => v is double || v is long || v is decimal)) return Float;
+        if (present.All(v => v is double || v is long)) return Float;
         if (present.All(v => v is byte[])) return Bytes;
-        if (present.All(v => v is DateTime)) return Of(DateTimeN, 8);
         return Text;
     }
 
