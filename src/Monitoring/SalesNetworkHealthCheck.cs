@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Infrastructure.Core.Database;
 using Infrastructure.Core.Database.SalesNetwork;
@@ -32,9 +33,9 @@ namespace Infrastructure.Core.Monitoring
         /// </summary>
         public void Execute()
         {
-            var salesNetworkRepositoryXml = TryCreateSalesNetworkRepository();
+            var salesNetworks = TryReadSalesNetworks();
             // Both sales and service companies of every network are checked.
-            foreach (var companiesDto in salesNetworkRepositoryXml.FindAll())
+            foreach (var companiesDto in salesNetworks)
             {
                 companiesDto.Sales.ForEach(company =>
                 {
@@ -53,12 +54,12 @@ namespace Infrastructure.Core.Monitoring
         /// Any failure opening or reading the file is reported as DbConnectionFailed, with the file
         /// path attached.
         /// </summary>
-        private SalesNetworkRepositoryXml TryCreateSalesNetworkRepository()
+        private List<SalesNetworkCompaniesDto> TryReadSalesNetworks()
         {
             try
             {
                 var salesNetworkRepositoryXml = new SalesNetworkRepositoryXml(new StreamReader(salesNetworkFile));
-                return salesNetworkRepositoryXml;
+                return salesNetworkRepositoryXml.FindAll();
             }
             catch (Exception e)
             {

@@ -37,14 +37,12 @@ namespace Infrastructure.Core.Multilanguage
             return null;
         }
 
-        /// <summary>
-        /// With arguments and a missing key, string.Format receives null and throws.
-        /// </summary>
         public string Translate(string key, CultureInfo language, params object[] args)
         {
-            return args.Any()
-                ? string.Format(Translate(key, language), args)
-                : Translate(key, language);
+            var value = Translate(key, language);
+            return args.Any() && value != null
+                ? string.Format(value, args)
+                : value;
         }
 
         public IDictionary<string, string> DictionaryForCulture(CultureInfo language)

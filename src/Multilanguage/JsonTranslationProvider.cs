@@ -35,9 +35,10 @@ namespace Infrastructure.Core.Multilanguage
 
         public string Translate(string key, CultureInfo language, params object[] args)
         {
-            return args.Any()
-                ? string.Format(Translate(key, language), args)
-                : Translate(key, language);
+            var value = Translate(key, language);
+            return args.Any() && value != null
+                ? string.Format(value, args)
+                : value;
         }
 
         public IDictionary<string, string> DictionaryForCulture(CultureInfo language)

@@ -122,6 +122,7 @@ namespace Infrastructure.Core.Tests
             Assert.Equal("Hello Ana", english.Translate("Hello", "Ana"));
             Assert.Equal("Adiós", english.Translate("Bye"));
             Assert.Equal("!Missing!", VelvotraTranslationServiceFactory.Create(Licence, "es-ES").Translate("Missing"));
+            Assert.Equal("!Missing!", english.Translate("Missing", "x"));
         }
 
         [Fact]

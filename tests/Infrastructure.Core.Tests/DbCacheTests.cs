@@ -27,7 +27,7 @@ namespace Infrastructure.Core.Tests
         public virtual string Find(ModelForTesting model, string brand)
         {
             Calls++;
-            return model.ModelYear + brand;
+            return (model == null ? "none" : model.ModelYear) + brand;
         }
 
         [Cacheable(1)]
@@ -48,6 +48,13 @@ namespace Infrastructure.Core.Tests
         [InvalidateCacheEntry(typeof(VehicleRepository))]
         public virtual void Save()
         {
+        }
+
+        [InvalidateCacheEntry(typeof(VehicleRepository))]
+        public virtual async Task SaveAsync()
+        {
+            Calls++;
+            await Task.Yield();
         }
     }
 
@@ -84,6 +91,16 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
+        public void ANullArgumentTakesItsOwnPlaceInTheKey()
+        {
+            Assert.Equal("nonex", repository.Find(null, "x"));
+            Assert.Equal("nonex", repository.Find(null, "x"));
+
+            Assert.Equal(1, repository.Calls);
+            Assert.Equal("\"nonex\"", (string)DbCache.GetValueFor("VehicleRepository", "Find", new object[] { null, "x" }));
+        }
+
+        [Fact]
         public void AnEntryExpiresAfterItsSeconds()
         {
             Assert.Equal("car-1", repository.Current(1));
@@ -111,6 +128,16 @@ namespace Infrastructure.Core.Tests
             repository.GetName(5);
 
             Assert.Equal(2, repository.Calls);
+        }
+
+        [Fact]
+        public async Task AnAsyncMethodWithoutResultRunsAndInvalidates()
+        {
+            repository.GetName(5);
+            await repository.SaveAsync();
+            repository.GetName(5);
+
+            Assert.Equal(3, repository.Calls);
         }
     }
 }

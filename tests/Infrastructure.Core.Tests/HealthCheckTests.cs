@@ -6,6 +6,7 @@ using System.Net.Sockets;
 using System.Threading.Tasks;
 using System.Web;
 using System.Web.Hosting;
+using System.Xml;
 using Infrastructure.Core.Monitoring;
 using Xunit;
 
@@ -31,6 +32,28 @@ namespace Infrastructure.Core.Tests
             var failure = Assert.Throws<HealthStatusException>(() => HealthChecker.Execute());
             Assert.Equal(HealthStatus.FolderUnreachable, failure.HealthStatus);
             Assert.Equal(MissingFolder, failure.Data["Folder"]);
+        }
+
+        [Fact]
+        public void AnUnreadableSalesNetworkFileIsReportedBesideTheOtherChecks()
+        {
+            var file = Path.GetTempFileName();
+            File.WriteAllText(file, "<SalesNetworks><SalesNetwork>");
+            try
+            {
+                HealthChecker.Initialize()
+                    .Adding(new SalesNetworkHealthCheck(file))
+                    .Adding(new FolderAccessHealthCheck(ExistingFolder));
+
+                Assert.Equal(new[] { HealthStatus.DbConnectionFailed, HealthStatus.Ok }, HealthChecker.Diagnose().Select(d => d.Status).ToArray());
+                var failure = Assert.Throws<HealthStatusException>(() => HealthChecker.Execute());
+                Assert.Equal(file, failure.Data["File"]);
+                Assert.IsType<XmlException>(failure.InnerException);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
         }
 
         [Fact]

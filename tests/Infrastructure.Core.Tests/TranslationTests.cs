@@ -33,6 +33,12 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
+        public void AMissingKeyWithArgumentsIsMarked()
+        {
+            Assert.Equal("!Missing!", FileTranslationServiceFactory.CreateJson("es-ES", path).Translate("Missing", "x"));
+        }
+
+        [Fact]
         public void ACultureWithoutFileReadsTheEnglishFile()
         {
             Assert.Equal("Hello Jean", FileTranslationServiceFactory.CreateJson("fr-FR", path).Translate("Hello", "Jean"));

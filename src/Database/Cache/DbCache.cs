@@ -134,7 +134,7 @@ namespace Infrastructure.Core.Database.Cache
         private static string SerializedValue(object parameter)
         {
             const string denormalizer = "_";
-            return parameter.GetType().IsPrimitive
+            return parameter != null && parameter.GetType().IsPrimitive
                 ? parameter.ToString()
                 : AsJson(parameter).Replace(":", denormalizer).Replace(" ", denormalizer).Replace("\"", denormalizer);
         }

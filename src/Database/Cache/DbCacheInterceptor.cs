@@ -52,6 +52,11 @@ namespace Infrastructure.Core.Database.Cache
 
     }
 
+    private static void ExecuteTask(Task task, IInvocation invocation, bool isCacheable)
+    {
+      // A task without a result leaves nothing to cache.
+    }
+
     private async static Task ExecuteTask<T>(Task<T> task, IInvocation invocation, bool isCacheable)
     {
       // The continuation needs no captured context, so it can resume on any thread.
