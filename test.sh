@@ -58,4 +58,5 @@ env "${rabbit_env[@]}" /usr/lib/rabbitmq/bin/rabbitmqctl -q -n "infra$rabbit_por
 
 sed -i "s/{RedisPort}/$redis_port/; s/{RabbitPort}/$rabbit_port/; s/{SpeechPort}/$speech_port/g; s/{SqlServerPort}/$sql_port/" "$config"
 
-dotnet test tests/Infrastructure.Core.Tests --no-build -nologo
+# A time zone ahead of UTC, so that dates read as local midnight show the day they fall on in UTC.
+TZ=Europe/Madrid dotnet test tests/Infrastructure.Core.Tests --no-build -nologo

@@ -21,7 +21,7 @@ namespace Infrastructure.Core
 
         public Message(int id, SeverityLevel severity, string text)
         {
-            // Text must not be null; an empty string would fail on the index below.
+            // Text must not be null; an empty string is kept as it is.
             ExceptionHelper.ThrowArgumentNullException(text, "Text");
 
             this.id = id;
@@ -29,7 +29,7 @@ namespace Infrastructure.Core
 
             // A single trailing full stop is dropped, so "Saved." is stored as "Saved" and
             // "Wait.." as "Wait.".
-            if (text[text.Length - 1] == '.')
+            if (text.Length > 0 && text[text.Length - 1] == '.')
             {
                 text = text.Remove(text.Length - 1);
             }

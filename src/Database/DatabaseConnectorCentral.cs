@@ -22,6 +22,11 @@ namespace Infrastructure.Core.Database
             connectionStringBuilder = new SqlConnectionStringBuilder(connectionString);
         }
 
+        public string ConnectionString
+        {
+            get { return connectionStringBuilder.ConnectionString; }
+        }
+
         /// <summary>
         /// Points the connection at another server, keeping the database and login.
         /// </summary>

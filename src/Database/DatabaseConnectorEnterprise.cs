@@ -8,11 +8,11 @@ namespace Infrastructure.Core.Database
     public class DatabaseConnectorEnterprise : DatabaseConnector
     {
         /// <summary>
-        /// Shared by every instance and subclass in the process, keyed only by licence id, so the
-        /// first lookup for a licence is reused by all later connectors, whatever their central
-        /// server or address variant.
+        /// Shared by every instance and subclass in the process, keyed by connector type, central
+        /// database and licence id, so a lookup is reused only by connectors of the same address
+        /// variant on the same central server. Read and written under a lock.
         /// </summary>
-        private static readonly IDictionary<short, EnterpriseConnectionData> CacheConnectionData = new Dictionary<short, EnterpriseConnectionData>();
+        private static readonly IDictionary<string, EnterpriseConnectionData> CacheConnectionData = new Dictionary<string, EnterpriseConnectionData>();
         
         private readonly DatabaseConnectorCentral centralConnector;
         private readonly short licenseId;
@@ -48,12 +48,16 @@ namespace Infrastructure.Core.Database
         {
             // Only successful lookups are stored; a missing licence throws before the assignment,
             // so it is queried again next time.
-            if (!CacheConnectionData.ContainsKey(licenseId))
+            var key = GetType().FullName + "|" + centralConnector.ConnectionString + "|" + licenseId;
+            lock (CacheConnectionData)
             {
-                CacheConnectionData[licenseId] = GetConnectionDataFromDatabase();
-            }
+                if (!CacheConnectionData.ContainsKey(key))
+                {
+                    CacheConnectionData[key] = GetConnectionDataFromDatabase();
+                }
 
-            return CacheConnectionData[licenseId];
+                return CacheConnectionData[key];
+            }
         }
 
         private EnterpriseConnectionData GetConnectionDataFromDatabase()

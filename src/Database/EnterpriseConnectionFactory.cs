@@ -79,10 +79,9 @@ namespace Infrastructure.Core.Database
             myGlobalDatabase = conn.SqlConnection.Database;
             myGlobalServer = conn.SqlConnection.DataSource;
 
-            // Replace swaps every occurrence, so a server or database name that also appears
-            // elsewhere in the string, such as inside the password, is replaced there too.
-            myEnterpriseConnStringPattern = myGlobalDatabaseConnectionString.Replace(myGlobalServer, "{0}");
-            myEnterpriseConnStringPattern = myEnterpriseConnStringPattern.Replace(myGlobalDatabase, "{1}");
+            // Only the server and database keys are set, and braces elsewhere, such as in the
+            // password, are doubled so that formatting keeps them as they are.
+            myEnterpriseConnStringPattern = new System.Data.SqlClient.SqlConnectionStringBuilder(myGlobalDatabaseConnectionString.Replace("{", "{{").Replace("}", "}}")) { DataSource = "{0}", InitialCatalog = "{1}" }.ConnectionString;
         }
 
         private void FillCache(Dictionary<int, string> result, System.Data.DataSet resultSet)

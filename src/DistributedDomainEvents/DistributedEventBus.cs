@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using EasyNetQ;
 using Infrastructure.Core.Logging.Insights;
 
@@ -34,9 +35,9 @@ namespace Infrastructure.Core.DistributedDomainEvents
         {
             try
             {
-                // The returned task is not awaited, so only exceptions thrown synchronously reach
-                // this catch.
-                bus.PublishAsync(message);
+                // The returned task is not awaited; exceptions thrown synchronously reach this
+                // catch, and a task that fails later is logged when it does.
+                bus.PublishAsync(message).ContinueWith(task => Tracker.Exception(task.Exception.GetBaseException()), TaskContinuationOptions.OnlyOnFaulted);
             }
             catch (Exception ex)
             {

@@ -97,9 +97,9 @@ namespace Infrastructure.Core.Extension
         {
             DateTime date;
 
-            // The parsed date is taken as local time, then converted to UTC, so the result shifts
-            // by the machine's offset.
-            if (DateTime.TryParseExact(dateToParse, format, null, DateTimeStyles.AssumeLocal, out date))
+            // The parsed date is taken as UTC, so the result is midnight UTC of that day whatever
+            // the machine's offset.
+            if (DateTime.TryParseExact(dateToParse, format, null, DateTimeStyles.AssumeUniversal, out date))
             {
                 return date.ToUniversalTime();
             }

@@ -14,9 +14,8 @@ namespace Infrastructure.Core.Helpers
                 value = string.Empty;
             }
 
-            // The range A-z also covers [ \ ] ^ _ and the backtick; the pattern is not anchored,
-            // so an address found anywhere in the text matches.
-            return RegexValidator.IsValid(value, @"\b[aA-zZ0-9._%+-]+@[aA-zZ0-9.-]+\.[aA-zZ]{2,63}\b");
+            // The whole value must be the address.
+            return RegexValidator.IsValid(value, @"^[a-zA-Z0-9._%+-]+@[a-zA-Z0-9.-]+\.[a-zA-Z]{2,63}$");
         }
     }
 }

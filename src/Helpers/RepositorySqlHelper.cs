@@ -23,13 +23,11 @@ namespace Infrastructure.Core.Helpers
 
         private static string RemoveAccentsWithRegEx(string inputString)
         {
-            // Inside brackets the '|' is a literal character, so every pipe in the input also
-            // becomes a vowel.
-            var regexEaccents = new Regex("[á|à|ä|â|Á|À|Ä|Â]", RegexOptions.Compiled);
-            var regexAEaccents = new Regex("[é|è|ë|ê|É|È|Ë|Ê]", RegexOptions.Compiled);
-            var regexIaccents = new Regex("[í|ì|ï|î|Í|Ì|Ï|Î]", RegexOptions.Compiled);
-            var regexOaccents = new Regex("[ó|ò|ö|ô|Ó|Ò|Ö|Ô]", RegexOptions.Compiled);
-            var regexUaccents = new Regex("[ú|ù|ü|û|Ú|Ù|Ü|Û]", RegexOptions.Compiled);
+            var regexEaccents = new Regex("[áàäâÁÀÄÂ]", RegexOptions.Compiled);
+            var regexAEaccents = new Regex("[éèëêÉÈËÊ]", RegexOptions.Compiled);
+            var regexIaccents = new Regex("[íìïîÍÌÏÎ]", RegexOptions.Compiled);
+            var regexOaccents = new Regex("[óòöôÓÒÖÔ]", RegexOptions.Compiled);
+            var regexUaccents = new Regex("[úùüûÚÙÜÛ]", RegexOptions.Compiled);
             inputString = regexEaccents.Replace(inputString, "a");
             inputString = regexAEaccents.Replace(inputString, "e");
             inputString = regexIaccents.Replace(inputString, "i");

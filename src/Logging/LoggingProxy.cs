@@ -36,10 +36,11 @@ namespace Infrastructure.Core.Logging
                     InfoToLog(methodCall, method),
                     () =>
                     {
-                        // Only in-arguments are passed, so out and ref results are not copied back
-                        // to the caller.
-                        var result = method.Invoke(decoratedInstance, methodCall.InArgs);
-                        return new ReturnMessage(result, null, 0, methodCall.LogicalCallContext, methodCall);
+                        // All arguments are passed, so out and ref results are copied back to the
+                        // caller.
+                        var args = methodCall.Args;
+                        var result = method.Invoke(decoratedInstance, args);
+                        return new ReturnMessage(result, args, args.Length, methodCall.LogicalCallContext, methodCall);
                     }
                 );
             }

@@ -33,7 +33,7 @@ namespace Infrastructure.Core.Monitoring
             }
             catch (Exception e)
             {
-                var exception = new HealthStatusException(HealthStatus.DbConnectionFailed, e.InnerException);
+                var exception = new HealthStatusException(HealthStatus.DbConnectionFailed, e.InnerException ?? e);
                 exception.AddData("Db connector", databaseConnector.GetType().Name);
                 throw exception;
             }

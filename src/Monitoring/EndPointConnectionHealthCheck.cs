@@ -22,14 +22,17 @@ namespace Infrastructure.Core.Monitoring
             try
             {
                 // Blocks until the request completes.
-                var response = new HttpClient().GetAsync(url).Result;
-                if (!IsAValidResponse(response.StatusCode))
+                using (var httpClient = new HttpClient())
+                using (var response = httpClient.GetAsync(url).Result)
                 {
-                    // This exception is thrown inside the try and is caught again below, so the
-                    // rethrown one has a null inner exception.
-                    var exception = new HealthStatusException(HealthStatus.EndPointConnectionFailed);
-                    exception.AddData("Url", url);
-                    throw exception;
+                    if (!IsAValidResponse(response.StatusCode))
+                    {
+                        // This exception is thrown inside the try and is caught again below, so
+                        // the rethrown one has a null inner exception.
+                        var exception = new HealthStatusException(HealthStatus.EndPointConnectionFailed);
+                        exception.AddData("Url", url);
+                        throw exception;
+                    }
                 }
             }
             catch (Exception e)

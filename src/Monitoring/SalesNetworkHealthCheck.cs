@@ -63,9 +63,9 @@ namespace Infrastructure.Core.Monitoring
             }
             catch (Exception e)
             {
-                // Only the inner exception of the failure is kept, so an exception with no inner
-                // one leaves the cause null.
-                var exception = new HealthStatusException(HealthStatus.DbConnectionFailed, e.InnerException);
+                // The inner exception is kept as the cause when there is one, such as the XML
+                // error inside a serializer failure; else the failure itself.
+                var exception = new HealthStatusException(HealthStatus.DbConnectionFailed, e.InnerException ?? e);
                 exception.AddData("File", salesNetworkFile);
                 throw exception;
             }
@@ -82,7 +82,7 @@ namespace Infrastructure.Core.Monitoring
             {
                 // The company code identifies which database failed; the connection is opened and
                 // closed just to prove it is reachable.
-                var exception = new HealthStatusException(HealthStatus.CompanyDatabaseFromSalesNetworkUnreachable, e.InnerException);
+                var exception = new HealthStatusException(HealthStatus.CompanyDatabaseFromSalesNetworkUnreachable, e.InnerException ?? e);
                 exception.AddData("Company", company.Code);
                 throw exception;
             }

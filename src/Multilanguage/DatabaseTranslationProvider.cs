@@ -47,13 +47,15 @@ namespace Infrastructure.Core.Multilanguage
 
         public IDictionary<string, string> DictionaryForCulture(CultureInfo language)
         {
-            if (!loadedLanguages.ContainsKey(language))
+            lock (loadedLanguages)
             {
-                // The cache is a plain dictionary without locking.
-                loadedLanguages[language] = LoadLanguageFromDatabase(language);
-            }
+                if (!loadedLanguages.ContainsKey(language))
+                {
+                    loadedLanguages[language] = LoadLanguageFromDatabase(language);
+                }
 
-            return loadedLanguages[language];
+                return loadedLanguages[language];
+            }
         }
 
         private IDictionary<string, string> DefaultLanguageDictionary()

@@ -43,12 +43,15 @@ namespace Infrastructure.Core.Multilanguage
 
         public IDictionary<string, string> DictionaryForCulture(CultureInfo language)
         {
-            if (!loadedLanguages.ContainsKey(language))
+            lock (loadedLanguages)
             {
-                loadedLanguages[language] = LoadLanguageFromFile(language);
-            }
+                if (!loadedLanguages.ContainsKey(language))
+                {
+                    loadedLanguages[language] = LoadLanguageFromFile(language);
+                }
 
-            return loadedLanguages[language];
+                return loadedLanguages[language];
+            }
         }
 
         private IDictionary<string, string> DefaultLanguageDictionary()

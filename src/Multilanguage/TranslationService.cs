@@ -65,8 +65,7 @@ namespace Infrastructure.Core.Multilanguage
 
         /// <summary>
         /// Returns the entries whose keys start with any of the given prefixes, plus every
-        /// SharedDomain entry. A key matched by two prefixes makes ToDictionary throw on the
-        /// duplicate.
+        /// SharedDomain entry; a key matched by several prefixes appears once.
         /// </summary>
         public Dictionary<string, string> GetTranslationsDictionary(params string[] filterPatterns)
         {
@@ -77,13 +76,11 @@ namespace Infrastructure.Core.Multilanguage
             foreach (var filterPattern in filterPatterns)
             {
                 dic =
-                    dic.Concat(translations.Where(x => x.Key.StartsWith(filterPattern)))
+                    dic.Union(translations.Where(x => x.Key.StartsWith(filterPattern)))
                         .ToDictionary(x => x.Key, x => x.Value);
             }
-            // If a filter prefix also matches SharedDomain keys, those keys get added twice and
-            // ToDictionary throws.
             return
-                dic.Concat(translations.Where(x => x.Key.StartsWith(SharedDomainPattern)))
+                dic.Union(translations.Where(x => x.Key.StartsWith(SharedDomainPattern)))
                     .ToDictionary(x => x.Key, x => x.Value);
         }
     }

@@ -57,7 +57,7 @@ namespace Infrastructure.Core.Tests
 
             Assert.Equal("https://a.example/", service.GetUrlPathFor(10, 5000000000));
             Assert.Equal("https://b.example/", SharedDomainServiceFactory.CreateWebServiceConfigurationService(Licence).GetUrlPathFor(10, 7));
-            Assert.Throws<NullReferenceException>(() => service.GetUrlPathFor(11, 7));
+            Assert.Null(service.GetUrlPathFor(11, 7));
         }
 
         [Fact]

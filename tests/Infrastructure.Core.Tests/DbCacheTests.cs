@@ -78,6 +78,12 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
+        public void ProxiesOfOneTypeShareOneGeneratedClass()
+        {
+            Assert.Same(repository.GetType(), DbCache.CreateCacheFor<VehicleRepository>("bus-").GetType());
+        }
+
+        [Fact]
         public void OtherArgumentsMakeOtherKeys()
         {
             repository.GetName(5);

@@ -53,7 +53,8 @@ namespace Infrastructure.Core.Tests
         [Fact]
         public void CompactDatesParseToUtcAndOthersGiveTheNullDate()
         {
-            Assert.Equal(new DateTime(2024, 1, 31).ToUniversalTime(), "20240131".ToDateFromStringIso8601Format());
+            // test.sh runs the tests in a time zone ahead of UTC, where local midnight is the day before in UTC.
+            Assert.Equal(new DateTime(2024, 1, 31, 0, 0, 0, DateTimeKind.Utc), "20240131".ToDateFromStringIso8601Format());
             Assert.Equal(DateTimeKind.Utc, "20240131".ToDateFromStringIso8601Format().Value.Kind);
             Assert.Null("2024-01-31".ToDateFromStringIso8601Format());
             Assert.Null("".ToDateFromStringIso8601Format());
@@ -113,6 +114,8 @@ namespace Infrastructure.Core.Tests
         {
             Assert.True(EmailValidator.IsValid("ana@example.com"));
             Assert.False(EmailValidator.IsValid("ana.example.com"));
+            Assert.False(EmailValidator.IsValid("write to ana@example.com today"));
+            Assert.False(EmailValidator.IsValid("ana^b@example.com"));
             Assert.False(EmailValidator.IsValid(null));
             Assert.True(PhoneValidator.IsValid("600123123"));
             Assert.False(PhoneValidator.IsValid("600-123"));

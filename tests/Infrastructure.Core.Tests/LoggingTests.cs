@@ -11,6 +11,7 @@ namespace Infrastructure.Core.Tests
     {
         int Add(int a, int b);
         int Fail();
+        bool TryHalve(int number, out int half);
     }
 
     public class Calculator : ICalculator
@@ -23,6 +24,12 @@ namespace Infrastructure.Core.Tests
         public int Fail()
         {
             throw new InvalidOperationException("no");
+        }
+
+        public bool TryHalve(int number, out int half)
+        {
+            half = number / 2;
+            return number % 2 == 0;
         }
     }
 
@@ -80,6 +87,17 @@ namespace Infrastructure.Core.Tests
 
                 Assert.Equal(5, calculator.Add(2, 3));
                 Assert.Matches(@"\[Info\]\[Tracker\] - \(.*\) Infrastructure\.Core\.Tests\.ICalculator\.Add  a=>2 b=>3 -> \d", console.Text);
+            }
+        }
+
+        [Fact]
+        public void LoggingProxyHandsBackOutArguments()
+        {
+            using (new ConsoleCapture())
+            {
+                int half;
+                Assert.True(LoggingProxy<ICalculator>.Create(new Calculator()).TryHalve(8, out half));
+                Assert.Equal(4, half);
             }
         }
 

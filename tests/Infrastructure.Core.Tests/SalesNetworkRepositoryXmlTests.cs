@@ -25,5 +25,14 @@ namespace Infrastructure.Core.Tests
 
             Assert.Equal("C1", company.Code);
         }
+
+        [Fact]
+        public void EveryLookupOnOneRepositoryReadsTheWholeFile()
+        {
+            var repository = new SalesNetworkRepositoryXml(new StringReader(Xml));
+
+            Assert.Equal("North", repository.Find("N1").Name);
+            Assert.Equal("C1", repository.FindCompany("7", "AUDI").Code);
+        }
     }
 }

@@ -28,11 +28,11 @@ namespace Infrastructure.Core.Tests
             provider.Execute(@"drop table if exists gen_users; drop table if exists gen_internacionalizacion_idiomas; drop table if exists Gen_Sesiones;
                 drop table if exists gen_users_companies; drop table if exists gen_empresas;
                 create table gen_users (usuarioid int, usuariodn nvarchar(50), Activo bit, Bloqueo bit, Eliminado bit, IdiomaId_Defecto int, ActiveDirectoryUser nvarchar(50));
-                create table gen_internacionalizacion_idiomas (IdIdioma int, Culture_Name nvarchar(10));
+                create table gen_internacionalizacion_idiomas (IdIdioma int, Culture_Name nvarchar(10), Activo bit);
                 create table Gen_Sesiones (SesionId bigint, FechaHoraEntrada datetime, UsuarioId int, Equipo nvarchar(35), FechaUltimoAviso datetime, EmpresaId int, Usuario_sistema nvarchar(50), IdiomaId int);
                 create table gen_users_companies (UsuarioId int, EmpresaId int, Predeterminada bit);
                 create table gen_empresas (EmpresaId int, VELVOTRAId smallint, EmpresaDn nvarchar(50), ImgCompany nvarchar(50), DatosReales bit);
-                insert into gen_internacionalizacion_idiomas values (2, 'en-US');
+                insert into gen_internacionalizacion_idiomas values (2, 'en-US', 1);
                 insert into gen_empresas values (1, 201, 'Madrid', 'madrid.png', 1), (2, 202, 'Sevilla', 'sevilla.png', 0), (3, null, 'Old', null, 0);
                 insert into gen_users_companies values (@Ana, 1, 1), (@Ana, 2, 0), (@Ana, 3, 0);
                 insert into Gen_Sesiones values (77, getdate(), @Ana, 'PC-1', getdate(), 1, 'DOMAIN\ana', 2)", new { Ana = anaId });
@@ -61,11 +61,10 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public void RefusesUnknownBlockedAndDeletedUsers()
+        public void RefusesUnknownInactiveBlockedAndDeletedUsers()
         {
             Assert.Throws<InvalidActiveDirectoryUserException>(() => service.Authenticate(User("nobody")));
-            // The language join keeps only active users, so an inactive one is not found at all.
-            Assert.Throws<InvalidActiveDirectoryUserException>(() => service.Authenticate(User("inactive")));
+            Assert.Throws<UserNotActiveException>(() => service.Authenticate(User("inactive")));
             Assert.Throws<UserBlockedException>(() => service.Authenticate(User("blocked")));
             Assert.Throws<UserDeletedException>(() => service.Authenticate(User("deleted")));
         }

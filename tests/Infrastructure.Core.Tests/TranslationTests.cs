@@ -63,6 +63,16 @@ namespace Infrastructure.Core.Tests
             Assert.Equal(@"{""Orders.Title"":""Pedidos"",""SharedDomain.Ok"":""Vale""}", json);
         }
 
+        [Fact]
+        public void OverlappingFiltersGiveEachTextOnce()
+        {
+            var service = FileTranslationServiceFactory.CreateJson("es-ES", path);
+
+            var texts = service.GetTranslationsDictionary("Orders.", "Orders.T", "Shared");
+
+            Assert.Equal(new[] { "Orders.Title", "SharedDomain.Ok" }, texts.Keys);
+        }
+
         [Theory]
         [InlineData("es-ES", 1)]
         [InlineData("en-GB", 2)]

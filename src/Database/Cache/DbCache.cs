@@ -17,6 +17,11 @@ namespace Infrastructure.Core.Database.Cache
     {
         private const string DbPort = "6379";
         private static ConnectionMultiplexer redisConnection;
+        private static readonly object connectionSyncRoot = new object();
+        /// <summary>
+        /// One generator for the process, so each proxy class is generated once and reused.
+        /// </summary>
+        private static readonly ProxyGenerator generator = new ProxyGenerator();
 
         /// <summary>
         /// Reads the setting on every access, so a config change takes effect without restarting. A
@@ -34,7 +39,6 @@ namespace Infrastructure.Core.Database.Cache
         /// </summary>
         public static T CreateCacheFor<T>(params object[] repositoryConstructorArguments) where T : class
         {
-            var generator = new ProxyGenerator();
             return (T)generator.CreateClassProxy(typeof(T), repositoryConstructorArguments, new DbCacheInterceptor());
         }
 
@@ -94,13 +98,19 @@ namespace Infrastructure.Core.Database.Cache
 
         private static void OpenConnection()
         {
-            if (redisConnection != null && redisConnection.IsConnected)
-                return;
-        
-            // The port defaults to 6379 when DbCachePort is absent.
-            var dbCachePort = Convert.ToInt32(ConfigurationManager.AppSettings["DbCachePort"] ?? DbPort);
-            var configuration = new ConfigurationOptions { EndPoints = { { ConfigurationManager.AppSettings["DbCacheHost"], dbCachePort } }, Password = (ConfigurationManager.AppSettings["DbCacheAuth"] ?? String.Empty) };
-            redisConnection = ConnectionMultiplexer.Connect(configuration);
+            lock (connectionSyncRoot)
+            {
+                if (redisConnection != null && redisConnection.IsConnected)
+                    return;
+
+                // The port defaults to 6379 when DbCachePort is absent.
+                var dbCachePort = Convert.ToInt32(ConfigurationManager.AppSettings["DbCachePort"] ?? DbPort);
+                var configuration = new ConfigurationOptions { EndPoints = { { ConfigurationManager.AppSettings["DbCacheHost"], dbCachePort } }, Password = (ConfigurationManager.AppSettings["DbCacheAuth"] ?? String.Empty) };
+                var disconnected = redisConnection;
+                redisConnection = ConnectionMultiplexer.Connect(configuration);
+                if (disconnected != null)
+                    disconnected.Dispose();
+            }
         }
 
         private static IDatabase GetDatabase()

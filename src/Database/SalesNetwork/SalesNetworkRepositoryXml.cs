@@ -7,6 +7,7 @@ namespace Infrastructure.Core.Database.SalesNetwork
     public class SalesNetworkRepositoryXml : SalesNetworkRepository
     {
         private readonly System.IO.TextReader streamReader;
+        private string xml;
 
         public SalesNetworkRepositoryXml(System.IO.TextReader textReader)
         {
@@ -23,13 +24,13 @@ namespace Infrastructure.Core.Database.SalesNetwork
         }
 
         /// <summary>
-        /// Deserializes from the reader given at construction. A TextReader is consumed once read,
-        /// so a second call on the same instance reads from its current position, not from the
-        /// start.
+        /// Deserializes the text of the reader given at construction. The reader is read to its end
+        /// once and its text kept, so every call on the same instance reads the whole file.
         /// </summary>
         public virtual List<SalesNetworkCompaniesDto> FindAll()
         {
-            return (List<SalesNetworkCompaniesDto>)Serializer().Deserialize(streamReader);
+            xml = xml ?? streamReader.ReadToEnd();
+            return (List<SalesNetworkCompaniesDto>)Serializer().Deserialize(new System.IO.StringReader(xml));
         }
 
         public SalesNetworkCompaniesDto Find(string id)

@@ -133,20 +133,23 @@ namespace Infrastructure.Core.SharedDomain.Services
 
 			foreach (var authenticatorService in authenticatorServices)
 			{
+				bool grantsEnterprise;
 				try
 				{
 					velvotraUserFound = authenticatorService.Authenticate(new UserIdentity { Name = velvotraUser.DomainUserName });
 					enterprisesForUser = authenticatorService.GetEnterprisesForUser(velvotraUserFound.Id);
-
-					if (enterprisesForUser.Any(enterprise => enterprise.VelvotraId == velvotraId))
-					{
-						// The velvotraUser passed in is registered, not the user found in this
-						// environment.
-						return centralAuthenticatorService.RegisterSessionToken(velvotraUser, enterpriseId, host);
-					}
+					grantsEnterprise = enterprisesForUser.Any(enterprise => enterprise.VelvotraId == velvotraId);
 				}
 				catch (Exception)
 				{
+					continue;
+				}
+
+				if (grantsEnterprise)
+				{
+					// The velvotraUser passed in is registered, not the user found in this
+					// environment; a failure to register reaches the caller.
+					return centralAuthenticatorService.RegisterSessionToken(velvotraUser, enterpriseId, host);
 				}
 			}
 			throw new InvalidActiveDirectoryUserException(new UserIdentity { Id = velvotraUser.Id, Name = velvotraUser.Name });

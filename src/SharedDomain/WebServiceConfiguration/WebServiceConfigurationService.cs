@@ -14,13 +14,12 @@ namespace Infrastructure.Core.SharedDomain.WebServiceConfiguration
         }
         
         /// <summary>
-        /// Reloads all rows on every call; a missing pair throws a NullReferenceException rather
-        /// than returning null.
+        /// Reloads all rows on every call; a missing pair returns null.
         /// </summary>
         public virtual string  GetUrlPathFor(int serviceId, long thirdpartyId)
         {
             var results = repo.Get();
-            return results.FirstOrDefault(c => (c.ServiceId == serviceId) && (c.ThirdpartyId == thirdpartyId)).UrlPath;
+            return results.FirstOrDefault(c => (c.ServiceId == serviceId) && (c.ThirdpartyId == thirdpartyId))?.UrlPath;
         }
     }
 }

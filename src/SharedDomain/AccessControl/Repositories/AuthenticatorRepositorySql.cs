@@ -36,7 +36,7 @@ namespace Infrastructure.Core.SharedDomain.AccessControl.Repositories
 							i.Culture_Name as DefaultLanguageCultureName, 
                             u.ActiveDirectoryUser as DomainUserName
 					  from   dbo.gen_users as u
-						inner join dbo.gen_internacionalizacion_idiomas as i on u.IdiomaId_Defecto = i.IdIdioma and Activo = 1
+						inner join dbo.gen_internacionalizacion_idiomas as i on u.IdiomaId_Defecto = i.IdIdioma and i.Activo = 1
 					  where  ActiveDirectoryUser = @UserWindowsName", new{ UserWindowsName = identity.Name })
                   .FirstOrDefault();
 
