@@ -41,10 +41,10 @@ namespace Infrastructure.Core.Database
         public System.Data.SqlClient.SqlConnection EstablishConnection()
         {
             // Each call opens a new connection; the caller owns it and must dispose it.
-            return ConnectionToEnterprise(WithConnectionDataFor());
+            return ConnectionToEnterprise(CachedConnectionData());
         }
 
-        private EnterpriseConnectionData WithConnectionDataFor()
+        private EnterpriseConnectionData CachedConnectionData()
         {
             // Only successful lookups are stored; a missing licence throws before the assignment,
             // so it is queried again next time.

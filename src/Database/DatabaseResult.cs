@@ -14,7 +14,7 @@ namespace Infrastructure.Core.Database
         private Hashtable myOutputVariables;
 
         // True if Dispose has been called
-        private Boolean Disposed = false;
+        private Boolean disposed = false;
 
         private Exception myException;
         private eDatabaseResultType myDatabaseResultType;
@@ -128,14 +128,14 @@ namespace Infrastructure.Core.Database
         /// </summary>
         public void Dispose()
         {
-            if (!Disposed)
+            if (!disposed)
             {
                 if (myResultSet != null)
                     myResultSet.Dispose();
                 // Dropping the hashtable makes TimeStamp fall back to the current time after
                 // disposal.
                 myOutputVariables = null;
-                Disposed = true;
+                disposed = true;
             }
         }
 

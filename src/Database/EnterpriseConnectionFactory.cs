@@ -86,16 +86,16 @@ namespace Infrastructure.Core.Database
 
         private void FillCache(Dictionary<int, string> result, System.Data.DataSet resultSet)
         {
-            foreach (DataRow table in resultSet.Tables[0].Rows)
+            foreach (DataRow row in resultSet.Tables[0].Rows)
             {
                 // Convert.ToInt16 throws OverflowException for ids above 32767.
-                var licenseId = System.Convert.ToInt16(table["LicenseId"]);
+                var licenseId = System.Convert.ToInt16(row["LicenseId"]);
                 
-                var serverName = System.Convert.ToString(table["ServerName"]);
-                var DatabaseName = System.Convert.ToString(table["DataBaseName"]);
+                var serverName = System.Convert.ToString(row["ServerName"]);
+                var databaseName = System.Convert.ToString(row["DataBaseName"]);
 
                 // Duplicate license ids keep the last row read.
-                result[licenseId] = string.Format(myEnterpriseConnStringPattern, serverName, DatabaseName); 
+                result[licenseId] = string.Format(myEnterpriseConnStringPattern, serverName, databaseName); 
 
             }
         }

@@ -19,23 +19,23 @@ namespace Infrastructure.Core.Database
             var saltIndex = 0;
             for (var i = 0; i < encodedString.Length; i = i + 2)
             {
-                var data_c = encodedString.Substring(i, 2);
-                var data_i = StringToHex(data_c);
-                var salt_c = decimalSalt[saltIndex];
-                var plainChar2 = data_i ^ salt_c;
-                data = data + (char)plainChar2;
+                var hexPair = encodedString.Substring(i, 2);
+                var encodedByte = HexToInt(hexPair);
+                var saltChar = decimalSalt[saltIndex];
+                var plainChar = encodedByte ^ saltChar;
+                data = data + (char)plainChar;
                 saltIndex = (saltIndex + 1) % decimalSalt.Length;
             }
             // Padding is removed before the rotation; reversing this order gives a different
             // result.
-            return SortString(RemoveDigitPadding(data));  
+            return MoveLastThreeToFront(RemoveDigitPadding(data));  
         }
 
         /// <summary>
         /// Moves the last three characters to the front, so "abcdef" becomes "defabc". Input must
         /// be at least three characters long.
         /// </summary>
-        private static string SortString(string data)
+        private static string MoveLastThreeToFront(string data)
         {
             int splitIndex = data.Length - 3;
             return data.Substring(splitIndex, 3) + data.Substring(0, splitIndex);
@@ -75,7 +75,7 @@ namespace Infrastructure.Core.Database
             return Convert.ToInt32(character).ToString(CultureInfo.InvariantCulture);
         }
 
-        private static int StringToHex(string hexString)
+        private static int HexToInt(string hexString)
         { 
              return Convert.ToInt32(hexString, 16);
         } 

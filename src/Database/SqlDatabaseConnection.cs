@@ -7,9 +7,9 @@ namespace Infrastructure.Core.Database
     {
         private SqlConnection mySqlConnection;
 
-        public SqlDatabaseConnection(string myConnectionString)
+        public SqlDatabaseConnection(string connectionString)
         {
-            this.mySqlConnection = new SqlConnection(myConnectionString);
+            this.mySqlConnection = new SqlConnection(connectionString);
         }
 
         /// <summary>

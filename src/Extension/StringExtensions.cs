@@ -15,8 +15,8 @@ namespace Infrastructure.Core.Extension
         public static bool ContainsIgnoringDiacriticsAndCaseSensitive(this string source, string target)
         {
             string sourceUpperAndRemovedDiacritics = source.ToUpperInvariant().RemoveDiacritics();
-            string target2UpperAndRemovedDiacritics = target.ToUpperInvariant().RemoveDiacritics();
-            return (sourceUpperAndRemovedDiacritics.Contains(target2UpperAndRemovedDiacritics));
+            string targetUpperAndRemovedDiacritics = target.ToUpperInvariant().RemoveDiacritics();
+            return (sourceUpperAndRemovedDiacritics.Contains(targetUpperAndRemovedDiacritics));
         }
 
         public static String[] SplitWithoutSpaces(this string text)
@@ -49,26 +49,26 @@ namespace Infrastructure.Core.Extension
         public static String RemoveSpaces(this string text)
         {
             // Concatenates per character, so cost grows quadratically with input length.
-            string s = "";
+            string result = "";
 
             // Counts consecutive spaces; only the first of each run is kept, so "a   b" becomes "a
             // b". Leading and trailing runs remain as one space.
-            int c = 0;
+            int consecutiveSpaces = 0;
             foreach (char ch in text)
             {
                 if (ch != ' ')
                 {
-                    s += ch;
-                    c = 0;
+                    result += ch;
+                    consecutiveSpaces = 0;
                 }
                 else
                 {
-                    c++;
-                    if (c == 1)
-                        s += ch;
+                    consecutiveSpaces++;
+                    if (consecutiveSpaces == 1)
+                        result += ch;
                 }
             }
-            return s;
+            return result;
         }
         
         private static string RemoveDiacritics(this String text)

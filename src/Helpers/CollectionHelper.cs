@@ -90,12 +90,12 @@ namespace Infrastructure.Core.Helpers
 
             foreach (DataColumn column in row.Table.Columns)
             {
-                var propertyName = string.Format("{0}{1}", "my", column.ColumnName);
+                var fieldName = string.Format("{0}{1}", "my", column.ColumnName);
                 
                 // GetField returns null when no such field exists, so SetValue then throws
                 // NullReferenceException; DBNull is assigned as it is.
-                System.Reflection.FieldInfo prop = obj.GetType().GetField(propertyName, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-                prop.SetValue(obj, row[column.ColumnName]);
+                System.Reflection.FieldInfo field = obj.GetType().GetField(fieldName, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                field.SetValue(obj, row[column.ColumnName]);
             }
 
             return obj;

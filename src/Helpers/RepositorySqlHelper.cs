@@ -23,13 +23,13 @@ namespace Infrastructure.Core.Helpers
 
         private static string RemoveAccentsWithRegEx(string inputString)
         {
-            var regexEaccents = new Regex("[áàäâÁÀÄÂ]", RegexOptions.Compiled);
-            var regexAEaccents = new Regex("[éèëêÉÈËÊ]", RegexOptions.Compiled);
+            var regexAaccents = new Regex("[áàäâÁÀÄÂ]", RegexOptions.Compiled);
+            var regexEaccents = new Regex("[éèëêÉÈËÊ]", RegexOptions.Compiled);
             var regexIaccents = new Regex("[íìïîÍÌÏÎ]", RegexOptions.Compiled);
             var regexOaccents = new Regex("[óòöôÓÒÖÔ]", RegexOptions.Compiled);
             var regexUaccents = new Regex("[úùüûÚÙÜÛ]", RegexOptions.Compiled);
-            inputString = regexEaccents.Replace(inputString, "a");
-            inputString = regexAEaccents.Replace(inputString, "e");
+            inputString = regexAaccents.Replace(inputString, "a");
+            inputString = regexEaccents.Replace(inputString, "e");
             inputString = regexIaccents.Replace(inputString, "i");
             inputString = regexOaccents.Replace(inputString, "o");
             inputString = regexUaccents.Replace(inputString, "u");

@@ -8,9 +8,9 @@ namespace Infrastructure.Core.Monitoring
         private readonly DatabaseConnector databaseConnector;
         public string Name { get; private set;}
 
-        public DbConnectionHealthCheck(DatabaseConnector connectionProvider, string name = "")
+        public DbConnectionHealthCheck(DatabaseConnector databaseConnector, string name = "")
         {
-            databaseConnector = connectionProvider;
+            this.databaseConnector = databaseConnector;
             Name = name;
         }
 

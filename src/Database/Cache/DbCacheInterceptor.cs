@@ -132,7 +132,7 @@ namespace Infrastructure.Core.Database.Cache
       // First() relies on the attribute check in Intercept. With inherit false, attributes on base
       // declarations are ignored.
       var invalidateCacheEntryAttribute = (InvalidateCacheEntryAttribute)invocation.Method.GetCustomAttributes(typeof(InvalidateCacheEntryAttribute), false).First();
-      DbCache.DeleteEntriesFor(invalidateCacheEntryAttribute.TypeToInvalidateToInvalidate);
+      DbCache.DeleteEntriesFor(invalidateCacheEntryAttribute.TypeToInvalidate);
     }
 
     private static bool HasCacheableAttribute(IInvocation invocation)

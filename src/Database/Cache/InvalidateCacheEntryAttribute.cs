@@ -7,11 +7,11 @@ namespace Infrastructure.Core.Database.Cache
   /// </summary>
   public class InvalidateCacheEntryAttribute : Attribute
   {
-    public Type TypeToInvalidateToInvalidate { get; private set; }
+    public Type TypeToInvalidate { get; private set; }
 
     public InvalidateCacheEntryAttribute(Type typeToInvalidate)
     {
-      TypeToInvalidateToInvalidate = typeToInvalidate;
+      TypeToInvalidate = typeToInvalidate;
     }
   }
 }

@@ -6,12 +6,12 @@ namespace Infrastructure.Core.Database.SalesNetwork
 {
     public class SalesNetworkRepositoryXml : SalesNetworkRepository
     {
-        private readonly System.IO.TextReader streamReader;
+        private readonly System.IO.TextReader textReader;
         private string xml;
 
         public SalesNetworkRepositoryXml(System.IO.TextReader textReader)
         {
-            streamReader = textReader;
+            this.textReader = textReader;
         }
 
         /// <summary>
@@ -29,7 +29,7 @@ namespace Infrastructure.Core.Database.SalesNetwork
         /// </summary>
         public virtual List<SalesNetworkCompaniesDto> FindAll()
         {
-            xml = xml ?? streamReader.ReadToEnd();
+            xml = xml ?? textReader.ReadToEnd();
             return (List<SalesNetworkCompaniesDto>)Serializer().Deserialize(new System.IO.StringReader(xml));
         }
 

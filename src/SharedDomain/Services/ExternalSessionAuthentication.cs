@@ -5,11 +5,11 @@ namespace Infrastructure.Core.SharedDomain.Services
 {
     public class ExternalSessionAuthentication
     {
-        private readonly ExternalWebTokensRepository repositoryCentralSql;
+        private readonly ExternalWebTokensRepository externalWebTokensRepository;
 
-        public ExternalSessionAuthentication(ExternalWebTokensRepository repositoryCentralSql)
+        public ExternalSessionAuthentication(ExternalWebTokensRepository externalWebTokensRepository)
         {
-            this.repositoryCentralSql = repositoryCentralSql;
+            this.externalWebTokensRepository = externalWebTokensRepository;
         }
 
         /// <summary>
@@ -18,7 +18,7 @@ namespace Infrastructure.Core.SharedDomain.Services
         /// </summary>
         public SessionTokenDto Execute(long tokenId)
         {
-            var externalSessionTokenDto = repositoryCentralSql.GetTokenById(tokenId);
+            var externalSessionTokenDto = externalWebTokensRepository.GetTokenById(tokenId);
             if (externalSessionTokenDto == null) throw new InvalidTokenException();
             return externalSessionTokenDto;
         }

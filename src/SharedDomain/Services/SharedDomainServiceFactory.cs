@@ -34,8 +34,8 @@ namespace Infrastructure.Core.SharedDomain.Services
         /// </summary>
         public static WebServiceConfigurationService CreateWebServiceConfigurationService(short licenseId, string connectionString)
         {
-            var dbConn2 = new DatabaseConnectorCentral(connectionString);
-            ConnectionProvider connectionProvider = new ConnectionProvider(new DatabaseConnectorEnterprise(licenseId, dbConn2));
+            var centralConnector = new DatabaseConnectorCentral(connectionString);
+            ConnectionProvider connectionProvider = new ConnectionProvider(new DatabaseConnectorEnterprise(licenseId, centralConnector));
             return new WebServiceConfigurationService(new WebServiceConfigurationRepositorySql(connectionProvider));
         }
 

@@ -181,9 +181,9 @@ new { UserId = user.Id, Host = new DbString { Value = host, Length = HostMaxLeng
                                            rawEnterprise.PathLogo,
                                            rawEnterprise.RealData);
 
-                var enterpriseFotUser = new EnterpriseForUser(enterprise, rawEnterprise.IsDefault);
+                var enterpriseForUser = new EnterpriseForUser(enterprise, rawEnterprise.IsDefault);
 
-                enterprises.Add(enterpriseFotUser);
+                enterprises.Add(enterpriseForUser);
             }
 
             return enterprises;

@@ -6,6 +6,6 @@ namespace Infrastructure.Core.SharedDomain.ReleaseDocumentation.Repositories
         /// Reads return a DTO, while Save takes the domain state type.
         /// </summary>
         ReleaseDocumentationStateDto GetBy(int userId);
-        void Save(ReleaseDocumentationState releaseDocumentationStateDto);
+        void Save(ReleaseDocumentationState releaseDocumentationState);
     }
 }

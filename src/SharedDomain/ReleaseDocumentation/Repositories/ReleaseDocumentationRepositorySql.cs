@@ -27,13 +27,13 @@ namespace Infrastructure.Core.SharedDomain.ReleaseDocumentation.Repositories
             return connectionProvider.Query<ReleaseDocumentationStateDto>(query, new { UserId = userId }).First();
         }
 
-        public void Save(ReleaseDocumentationState releaseDocumentationStateDto)
+        public void Save(ReleaseDocumentationState releaseDocumentationState)
         {
             const string command = @"
                 insert into gen.ReleaseDocumentationReading (UserId, Version, ReadingDate, ReadingTimeInSeconds, HiddenVersion)
                 values (@UserId, @ActiveVersion, @ReadingDate, @ReadingTimeInSeconds, @HiddenVersion)";
 
-            connectionProvider.Execute(command, releaseDocumentationStateDto);
+            connectionProvider.Execute(command, releaseDocumentationState);
         }
     }
 }
