@@ -24,8 +24,7 @@ namespace Infrastructure.Core.Database
 
                 sqlCommand.ExecuteNonQuery();
 
-                var result = new DatabaseResult();
-                return result;
+                return new DatabaseResult();
             }
             finally
             {

@@ -21,7 +21,7 @@ namespace Infrastructure.Core.Database
 
             using (SqlDataAdapter sqlDataAdapter = new SqlDataAdapter() { SelectCommand = sqlCommand })
             {
-                var dataSet = new System.Data.DataSet();
+                var dataSet = new DataSet();
                 sqlDataAdapter.Fill(dataSet);
 
                 result.ResultSet = dataSet;

@@ -56,10 +56,8 @@ namespace Infrastructure.Core.Helpers
         /// </summary>
         public static ObservableCollection<T> ConvertTo<T>(IList<DataRow> rows)
         {
-            ObservableCollection<T> list = null;
-
             if (rows == null) return null;
-            list = new ObservableCollection<T>();
+            var list = new ObservableCollection<T>();
 
             foreach (DataRow row in rows)
                 list.Add(CreateItem<T>(row));

@@ -78,9 +78,7 @@ namespace Infrastructure.Core.Multilanguage
                     string json = reader.ReadToEnd();
                     // A file containing just "null" gives a null dictionary, which later lookups
                     // will fail on.
-                    var result = JsonConvert.DeserializeObject<IDictionary<string, string>>(json);
-
-                    return result;
+                    return JsonConvert.DeserializeObject<IDictionary<string, string>>(json);
                 }
             }
             catch (Exception e)

@@ -20,13 +20,11 @@ namespace Infrastructure.Core.SharedDomain
         public string GetCurrent()
         {
             // With equal newest dates, top 1 gives no fixed choice between those rows.
-            var version = connectionProvider.Query<string>(
+            return connectionProvider.Query<string>(
                 @"select top 1 [FirstContactVersion]  
                      from	gen.VersionControl
                      order by [RegistrationDate] desc")
                      .FirstOrDefault();
-
-            return version;
         }
     }
 }

@@ -127,13 +127,12 @@ namespace Infrastructure.Core.Database.Cache
         {
             parameters = parameters ?? new object[0];
             var serializedParameters = ParametersAsString(parameters);
-            var key = className;
-            return string.Format("{0}-{1}-{2}", key, method, serializedParameters);
+            return string.Format("{0}-{1}-{2}", className, method, serializedParameters);
         }
 
         private static string ParametersAsString(object[] parametersToParse)
         {
-            return (string.Join("-", parametersToParse.Select(x => SerializedValue(x))));
+            return string.Join("-", parametersToParse.Select(x => SerializedValue(x)));
         }
 
         /// <summary>

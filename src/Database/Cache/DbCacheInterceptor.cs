@@ -84,7 +84,6 @@ namespace Infrastructure.Core.Database.Cache
         // For Task<T>, the stored JSON holds a T, so it is deserialized as T and then wrapped back
         // into a task.
         var type = invocation.Method.ReturnType.GetGenericArguments()[0];
-        var typename = type.ToString();
         object result = JsonConvert.DeserializeObject(cachedJson, type);
         var wrappedResult = WrapInTask(result, type);
 

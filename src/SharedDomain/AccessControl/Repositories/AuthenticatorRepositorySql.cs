@@ -105,7 +105,7 @@ new { UserId = user.Id, Host = new DbString { Value = host, Length = HostMaxLeng
         /// </summary>
         public SessionTokenDto GetSessionTokenFor(long sessionId)
         {
-            var sessionToken =
+            return
                 connectionProvider.Query<SessionTokenDto>(
                     @"select S.SesionId as Id, S.UsuarioId as UserId, S.IdiomaId as UserDefaultLanguageId, I.Culture_Name as UserDefaultCulture, isnull(E.VELVOTRAId, 0) as VelvotraId, S.Usuario_sistema as UserLogin, S.Equipo as MachineName
 					from dbo.Gen_Sesiones		as S 
@@ -114,8 +114,6 @@ new { UserId = user.Id, Host = new DbString { Value = host, Length = HostMaxLeng
 					where (S.SesionId = @SessionId)",
                     new { SessionId = sessionId })
                     .FirstOrDefault();
-
-            return sessionToken;
         }
 
         /// <summary>

@@ -20,7 +20,7 @@ namespace Infrastructure.Core.SharedDomain.ConfigurationParameters.Repositories
             {
                 // Stored values such as 0/1 or "true" cannot be unboxed straight to bool, so they
                 // go through Convert.ToBoolean.
-                if (typeof(T).ToString() == typeof (bool).ToString())
+                if (typeof(T) == typeof(bool))
                 {
                     return (T)(object)Convert.ToBoolean(value);
                 }
