@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Data;
+using System.Data.SqlClient;
 using System.Linq;
 using Dapper;
 
@@ -38,7 +39,7 @@ namespace Infrastructure.Core.Database
             this.centralConnector = centralConnector;
         }
 
-        public System.Data.SqlClient.SqlConnection EstablishConnection()
+        public SqlConnection EstablishConnection()
         {
             // Each call opens a new connection; the caller owns it and must dispose it.
             return ConnectionToEnterprise(CachedConnectionData());
@@ -70,7 +71,7 @@ namespace Infrastructure.Core.Database
             }
         }
 
-        protected virtual EnterpriseConnectionData GetEnterpriseConnectionData(System.Data.SqlClient.SqlConnection connectionToCentral, short licenseId)
+        protected virtual EnterpriseConnectionData GetEnterpriseConnectionData(SqlConnection connectionToCentral, short licenseId)
         {
             var databaseStoringEnterpriseData = connectionToCentral.Query("select BD_Servidor, BD_Nombre, BD_Usuario, BD_Passwd from" +
                                                                           "   dbo.GEN_Empresas where" +
@@ -88,9 +89,9 @@ namespace Infrastructure.Core.Database
                 passwd: databaseStoringEnterpriseData.BD_Passwd);
         }
 
-        private static System.Data.SqlClient.SqlConnection ConnectionToEnterprise(EnterpriseConnectionData enterpriseConnectionData)
+        private static SqlConnection ConnectionToEnterprise(EnterpriseConnectionData enterpriseConnectionData)
         {
-            System.Data.SqlClient.SqlConnection connection = new System.Data.SqlClient.SqlConnection(enterpriseConnectionData.ConnectionString());
+            SqlConnection connection = new SqlConnection(enterpriseConnectionData.ConnectionString());
             // Opened before returning, so connection failures surface here rather than at the
             // caller's first command.
             connection.Open();

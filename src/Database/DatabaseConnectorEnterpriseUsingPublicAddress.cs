@@ -1,4 +1,5 @@
 using System.Data;
+using System.Data.SqlClient;
 using System.Linq;
 using Dapper;
 
@@ -24,7 +25,7 @@ namespace Infrastructure.Core.Database
         /// Only the host column differs from the base query; the database name, user and password
         /// are read the same way.
         /// </summary>
-        protected override EnterpriseConnectionData GetEnterpriseConnectionData(System.Data.SqlClient.SqlConnection connectionToCentral, short licenseId)
+        protected override EnterpriseConnectionData GetEnterpriseConnectionData(SqlConnection connectionToCentral, short licenseId)
         {
             // The spaces inside the concatenated pieces keep the keywords separated once joined.
             var databaseStoringEnterpriseData = connectionToCentral.Query("select" +

@@ -1,3 +1,5 @@
+using System.Data.SqlClient;
+
 namespace Infrastructure.Core.Database
 {
     /// <summary>
@@ -12,10 +14,10 @@ namespace Infrastructure.Core.Database
             this.connectionString = connectionString;
         }
 
-        public System.Data.SqlClient.SqlConnection EstablishConnection()
+        public SqlConnection EstablishConnection()
         {
             // Returns an open connection that the caller must dispose.
-            System.Data.SqlClient.SqlConnection connection = new System.Data.SqlClient.SqlConnection(connectionString);
+            SqlConnection connection = new SqlConnection(connectionString);
             connection.Open();
             return connection;
         }

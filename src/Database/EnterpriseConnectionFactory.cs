@@ -84,7 +84,7 @@ namespace Infrastructure.Core.Database
             myEnterpriseConnStringPattern = new System.Data.SqlClient.SqlConnectionStringBuilder(myGlobalDatabaseConnectionString.Replace("{", "{{").Replace("}", "}}")) { DataSource = "{0}", InitialCatalog = "{1}" }.ConnectionString;
         }
 
-        private void FillCache(Dictionary<int, string> result, System.Data.DataSet resultSet)
+        private void FillCache(Dictionary<int, string> result, DataSet resultSet)
         {
             foreach (DataRow row in resultSet.Tables[0].Rows)
             {
