@@ -12,7 +12,7 @@ run=$(mktemp -d)
 port=$(python3 -c 'import socket; s=socket.socket(); s.bind(("127.0.0.1", 0)); print(s.getsockname()[1])')
 dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll "$port" "$run/sql" > "$run/sql.log" 2>&1 &
 server=$!
-trap 'kill $server 2>/dev/null; wait $server 2>/dev/null; rm -rf "$run"' EXIT
+trap 'kill $server 2>/dev/null; wait $server 2>/dev/null || true; rm -rf "$run"' EXIT
 timeout 60 bash -c "until grep -q listening '$run/sql.log'; do sleep 0.2; done"
 
 status=0
